@@ -432,6 +432,8 @@ namespace Vector.Reusable.ModelFramework
                     GetReferenceType(link, ref linkType);
 
                     (this as IMasterObject).MasterContainer.InternalModel.NotifyObjectLinked(this, link, linkType, !ObjectInitFinished);
+                    // Deletion detached the handler; the restored link listens to its target again.
+                    link.LinkedObjectDeletedEventHandler += new OnLinkedObjectDeleted(((IModelObjectLinkSource)this).LinkedObjectDeleted);
                 }
             }
         }
@@ -1046,6 +1048,28 @@ namespace Vector.Reusable.ModelFramework
                     InternalModel.ActionManager.RecordAction(propertyAction);
                 }                
             }            
+        }
+
+        /// <summary>
+        /// The SetProperty calls made by setProperties, on this object, become one undo step and
+        /// one property change notification. Without an ActionManager they just run.
+        /// </summary>
+        public void GroupSetPropertyActions(Action setProperties)
+        {
+            if (InternalModel.ActionManager == null)
+            {
+                setProperties();
+                return;
+            }
+            InternalModel.InitOrGetSetPropertyGroupAction(this);
+            try
+            {
+                setProperties();
+            }
+            finally
+            {
+                InternalModel.FinishSetPropertyGroupAction(this);
+            }
         }
 
         protected void AssertUndoFeatureNotUsed()

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using Vector.Reusable.UndoFramework.Core;
-using Vector.Reusable.Utilities;
-using Vector.Reusable.UtilityComponent;
 using System.IO;
 using System.Threading;
 using System.Xml;

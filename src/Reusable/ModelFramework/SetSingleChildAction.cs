@@ -22,13 +22,18 @@ namespace Vector.Reusable.ModelFramework {
         }
 
         /// <summary>
-        /// On execute the removed child's state is saved and only the new child's unique key is
-        /// restored; on undo the reverse happens, so redo and undo bring back the object as it was.
+        /// The state of the new child as undo removed it, for redo to bring back.
+        /// </summary>
+        private ModelObject.InternalState mNewChildState;
+
+        /// <summary>
+        /// On execute the removed child's state is saved and the new child's state restored; on
+        /// undo the reverse happens, so redo and undo bring back the object as it was.
         /// </summary>
         private void Do(T_ChildType currentChild, T_ChildType newChild, bool isUndo) {
             if (currentChild != null) {
                 if (!isUndo) SaveState(currentChild);
-                else SaveUniqueKey(currentChild);
+                else mNewChildState = currentChild.State.Clone();
                 // The child is detached from SingleChilds and its master container before the
                 // deleted and disposed callbacks, so handlers see it already gone from the holder.
                 mModelObject.State.SingleChilds.Remove(currentChild);
@@ -40,7 +45,7 @@ namespace Vector.Reusable.ModelFramework {
             }
             // Restore runs even when newChild is null, before the null check below.
             if (isUndo) RestoreState(newChild);
-            else RestoreUniqueKey(newChild);
+            else if (mNewChildState != null) newChild.State = mNewChildState;
             mChangeChild(newChild);
             if (newChild == null) return;
             // This only shows a message box; execution continues, and the cast to
@@ -79,7 +84,7 @@ namespace Vector.Reusable.ModelFramework {
         public override string ToString() {
             return String.Format("SetSingleChildAction ({0}-->{1})",
                 mModelObject.GetDumpString(),
-                mNewChild.GetDumpString());
+                mNewChild?.GetDumpString());
         }
     }
 }

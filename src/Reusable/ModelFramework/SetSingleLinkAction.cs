@@ -67,7 +67,7 @@ namespace Vector.Reusable.ModelFramework {
         public override string ToString() {
             return String.Format("SetSingleLinkAction [LinkType={0}] ({1}-->{2})", mLinkType,
                 mModelObject.GetDumpString(),
-                mNewLink.GetDumpString());
+                mNewLink?.GetDumpString());
         }
     }
 }

@@ -65,7 +65,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Invalid signal generator without any segments!.
+        ///   Looks up a localized string similar to {0} &apos;{1}&apos; is invalid..
         /// </summary>
         internal static string ErrorInvalid {
             get {
@@ -74,7 +74,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &lt;unknown&gt;.
+        ///   Looks up a localized string similar to Value must be a valid number..
         /// </summary>
         internal static string ErrorInvalidValueDouble {
             get {
@@ -82,6 +82,9 @@ namespace Vector.OBVETEC.WaveformEditor.Model {
             }
         }
 
+        /// <summary>
+        ///   Looks up a localized string similar to Value must be a valid integer..
+        /// </summary>
         internal static string ErrorInvalidValueInteger {
             get {
                 return ResourceManager.GetString("ErrorInvalidValueInteger", resourceCulture);

@@ -108,7 +108,10 @@ namespace Vector.OBVETEC.WaveformEditor.Model
             copy.CurveViewAspect.CopyValuesFrom(CurveViewAspect, copy);
             foreach (var segment in mSegments)
             {
-                copy.mSegments.Add(segment.CreateCopy());
+                // Copied segments belong to the copy, as its aspect does.
+                ISegment segmentCopy = segment.CreateCopy();
+                segmentCopy.Parent = copy;
+                copy.mSegments.Add(segmentCopy);
             }
             return copy;
         }

@@ -134,8 +134,8 @@ namespace Vector.OBVETEC.WaveformEditor.Model
     {
       try
       {
-        content = ModelWriter.Serialize(this);
-        return true;
+        content = ModelWriter.Serialize(this) ?? string.Empty;
+        return content.Length != 0;
       }
       catch (Exception)
       {

@@ -16,9 +16,10 @@ namespace Vector.Reusable.UndoFramework.Core
 			// A negative capacity means unlimited; the default is 100 entries.
 			mCapacity = capacity;
 			mActions = new List<IVAction>();
-			mCurrentIndex = 0;
-			// -1 means no saved state is recorded, so the model counts as unsaved until marked.
-			mSavedIndex = -1;
+			// -1 means no action is applied, as after undoing everything.
+			mCurrentIndex = -1;
+			// -2 means no saved state is recorded, so the model counts as unsaved until marked.
+			mSavedIndex = -2;
 		}
 
 		internal History() : this(100) {}
@@ -108,8 +109,8 @@ namespace Vector.Reusable.UndoFramework.Core
 		internal void Clear()
 		{
 			mActions.Clear();
-			mCurrentIndex = 0;
-			mSavedIndex = -1;
+			mCurrentIndex = -1;
+			mSavedIndex = -2;
 		}
 
 		internal bool IsModelInLastSavedState

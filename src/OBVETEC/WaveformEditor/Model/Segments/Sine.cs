@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Vector.OBVETEC.WaveformEditor.Model.Common;
-using Validator = Vector.OBVETEC.WaveformEditor.Model.Common.Validator;
 
 // BEGIN MANUAL CODE SECTION 0 [USING DIRECTIVES SECTION]
 using Vector.Reusable.UndoFramework.Extensions;

@@ -22,7 +22,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Segments
         /// </summary>
         /// <param name="value">The value.</param>
         /// <param name="oldValue">The old value.</param>
-        public ValueWrapper(string value, ValueWrapper oldValue)
+        public ValueWrapper(string value, ValueWrapper oldValue = null)
         {
             // Parsed values are first taken from the old wrapper, so a string that fails to parse
             // keeps the last valid number while its Valid flag turns false.
@@ -45,7 +45,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Segments
         /// </summary>
         /// <param name="value">The value.</param>
         /// <param name="oldValue">The old value.</param>
-        public ValueWrapper(double value, ValueWrapper oldValue)
+        public ValueWrapper(double value, ValueWrapper oldValue = null)
             : this(value.ToString("0.#################", CultureInfo.InvariantCulture), oldValue)
         {
         }
@@ -55,7 +55,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Segments
         /// </summary>
         /// <param name="value">The value.</param>
         /// <param name="oldValue">The old value.</param>
-        public ValueWrapper(int value, ValueWrapper oldValue)
+        public ValueWrapper(int value, ValueWrapper oldValue = null)
             : this(value.ToString(CultureInfo.InvariantCulture), oldValue)
         {
         }

@@ -1,0 +1,13 @@
+namespace Vector.OBVETEC.WaveformEditor.Model.Curve
+{
+    /// <summary>
+    /// Kind of values a curve holds.
+    /// </summary>
+    public enum EnumCurveType
+    {
+        ContinuousAnalog,
+        DiscreteInteger,
+        Boolean,
+        States
+    }
+}
