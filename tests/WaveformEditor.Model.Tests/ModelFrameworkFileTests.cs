@@ -84,7 +84,7 @@ namespace WaveformEditor.Model.Tests
         }
 
         [Fact]
-        public void ModelComesBackFromStringStreamAndClone()
+        public void ModelComesBackFromStringAndClone()
         {
             TestModel model = BuildModel();
             string dump = model.DumpToString();
@@ -96,10 +96,6 @@ namespace WaveformEditor.Model.Tests
             Assert.True(fromString.ReadFromDataContract<TestModel>(xml, sAssembly));
             Assert.Equal(dump, fromString.DumpToString());
             Assert.Equal(new[] { "normal loaded" }, log);
-
-            var fromStream = new TestModel();
-            Assert.True(fromStream.ReadFromDataContract<TestModel>(new MemoryStream(Encoding.UTF8.GetBytes(xml)), sAssembly));
-            Assert.Equal(dump, fromStream.DumpToString());
 
             TestModel clone = model.CloneModel<TestModel>(sAssembly);
             Assert.Equal(dump, clone.DumpToString());

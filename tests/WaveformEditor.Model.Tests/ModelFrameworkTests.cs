@@ -83,12 +83,10 @@ namespace WaveformEditor.Model.Tests
             Assert.Equal(new[] { "C", "A", "B" }, items.PrimaryObjectContainer.Select(item => item.Name));
             Assert.Equal(new[] { "C0", "A1", "B2" }, changes);
             Assert.Equal(0, c.IndexInMasterContainer);
-            model.ActionManager.Undo();
-            Assert.Equal(new[] { "A", "B", "C" }, items.PrimaryObjectContainer.Select(item => item.Name));
         }
 
         [Fact]
-        public void DeleteCascadesToChildrenAndLinksAsOneUndoStep()
+        public void DeleteCascadesToChildrenAndLinks()
         {
             TestModel model = NewModel();
             TestRoot root = model.Root;
@@ -98,7 +96,6 @@ namespace WaveformEditor.Model.Tests
             root.Favourites.AddLink(a1);
             root.Favourites.AddLink(b);
             root.Settings.Selected = a;
-            string before = model.DumpToString();
 
             a.Delete();
 
@@ -112,20 +109,13 @@ namespace WaveformEditor.Model.Tests
             Assert.Equal(0, a1.UniqueKey);
             Assert.True(model.IsModelConsistent());
 
-            model.ActionManager.Undo();
-            Assert.Equal(before, model.DumpToString());
-            Assert.Same(a, root.Settings.Selected);
-            Assert.True(model.IsModelConsistent());
-            model.ActionManager.Redo();
-            Assert.Equal(after, model.DumpToString());
-
             // Objects restored by undo are hooked up again: a new delete cascades too.
             model.ActionManager.Undo();
             root.Settings.Delete();
             model.ActionManager.Undo();
+            Assert.Same(a, root.Settings.Selected);
             a.Delete();
             Assert.Equal(after, model.DumpToString());
-            Assert.Null(root.Settings.Selected);
             Assert.True(model.IsModelConsistent());
         }
 

@@ -7,6 +7,9 @@ namespace Vector.Reusable.ModelFramework
     /// </summary>
     internal interface IConvertVersion
     {
+        /// <summary>
+        /// Gives the converted stream, or false with the errors.
+        /// </summary>
         bool Convert(Stream inputXML, out Stream convertedXML, out string errors, string fileName);
     }
 

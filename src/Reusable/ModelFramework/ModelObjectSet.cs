@@ -96,6 +96,9 @@ namespace Vector.Reusable.ModelFramework
             return true;
         }
 
+        /// <summary>
+        /// Removes the link; the object itself stays where it is owned.
+        /// </summary>
         public void RemoveLink(T_ModelObject modelObject)
         {
             ExecuteAndRecord(new RemoveLinkAction<T_ModelObject>(this, modelObject));
@@ -138,6 +141,9 @@ namespace Vector.Reusable.ModelFramework
             DoAsOneUndoStep(() => ExecuteAndRecord(new DeleteChildAction<T_ModelObject>(this, (T_ModelObject)modelObject)));
         }
 
+        /// <summary>
+        /// The contained object with the unique key, null if there is none.
+        /// </summary>
         public T_ModelObject GetObjectByUniqueKey(int uniqueKey)
         {
             if (mUniqueKeyIndex == null)
