@@ -38,7 +38,7 @@ namespace Example
             }
             foreach (WaveformParameterData data in model.GetParameterData())
             {
-                Console.WriteLine("Parameter: {0} ({1}) type {2}, duration {3}, id {4}", data.WaveformName, data.Namespace, data.WaveformType, data.Duration, data.Id);
+                Console.WriteLine("Parameter: {0} ({1}) type {2}, duration {3}, id {4}, comment '{5}'", data.WaveformName, data.Namespace, data.WaveformType, data.Duration, data.Id, data.Comment);
             }
 
             IModelValidationResultCollector results = ModelValidator.ResultCollector;
