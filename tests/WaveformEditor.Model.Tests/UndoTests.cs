@@ -7,6 +7,9 @@ using Xunit;
 
 namespace WaveformEditor.Model.Tests
 {
+    /// <summary>
+    /// Recording, undo and redo of curve edits through the model's VActionManager (U1).
+    /// </summary>
     public class UndoTests
     {
         private static IPartialWaveformEditorModel AddCurve(WaveformEditorModel model)
@@ -43,10 +46,13 @@ namespace WaveformEditor.Model.Tests
         {
             var model = new WaveformEditorModel();
             ICurveViewAspect aspect = AddCurve(model).CurveViewAspect;
-            for (int i = 0; i <= 100; i++)
+            for (int i = 0; i < 100; i++)
             {
                 aspect.Name = "N" + i;
             }
+            model.ActionManager.IsModelInLastSavedState = true;
+            aspect.Name = "N100";
+            Assert.False(model.ActionManager.IsModelInLastSavedState);
             for (int i = 0; i < 100; i++)
             {
                 model.ActionManager.Undo();

@@ -37,8 +37,10 @@ namespace Vector.Reusable.UndoFramework.Core
 			if (mCapacity >= 0 && mActions.Count > mCapacity)
 			{
 				// When trimming the oldest entry, the index is not moved; since everything shifted
-				// down by one, it already points at the new last action.
+				// down by one, it already points at the new last action. The saved position shifts
+				// down with the entries.
 				mActions.RemoveAt(0);
+				mSavedIndex--;
 			}
 			else
 			{
