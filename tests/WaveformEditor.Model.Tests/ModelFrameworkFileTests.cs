@@ -134,9 +134,25 @@ namespace WaveformEditor.Model.Tests
         }
 
         [Fact]
+        public void FailedLoadLeavesNoConverterArmedForTheNextLoad()
+        {
+            string xml = BuildModel().WriteAsDataContract<TestModel>(sAssembly);
+            var log = new List<string>();
+            var model = new TestModel();
+            model.mConverters[2] = new ValueConverter(log);
+
+            Assert.False(model.ReadFromDataContract<TestModel>("not a model file", sAssembly));
+            Assert.True(model.ReadFromDataContract<TestModel>(xml, sAssembly));
+
+            Assert.Equal(new[] { "convert 2" }, log);
+            Assert.All(model.GetAllModelObjects<TestItem>(), item => Assert.Equal(0, item.Value));
+        }
+
+        [Fact]
         public void SetWorksAsDictionary()
         {
-            ItemSet items = ModelFrameworkTests.NewModel().Root.Items;
+            TestModel model = ModelFrameworkTests.NewModel();
+            ItemSet items = model.Root.Items;
 
             TestItem a = items.SetInDictionary("a", "1");
             Assert.Same(a, items.SetInDictionary("a", "2"));
@@ -146,6 +162,13 @@ namespace WaveformEditor.Model.Tests
             Assert.Equal("1", value);
             Assert.False(items.TryGetFromDictionary("b", out value));
             Assert.Null(value);
+
+            // Keys read back from a file are other instances of equal strings.
+            ItemSet loaded = model.CloneModel<TestModel>(sAssembly).Root.Items;
+            Assert.True(loaded.TryGetFromDictionary("a", out value));
+            Assert.Equal("1", value);
+            loaded.SetInDictionary("a", "2");
+            Assert.Equal(1, loaded.Count);
         }
     }
 }

@@ -92,9 +92,8 @@ namespace Vector.Reusable.ModelFramework
 			// yields null and the lookup below throws.
 			var thisAsDictionary = this as ISetAsDictionary<T_Key, T_Value>;
 
-			// Keys are compared with == on a class constraint, which is reference equality, so an
-			// equal but distinct key instance is not found.
-			T_ModelObject modelObject = this.PrimaryObjectContainer.Find(modelObject2 => thisAsDictionary.GetKey(modelObject2) == key);
+			// Keys are compared by value (Equals), so an equal but distinct key instance is found.
+			T_ModelObject modelObject = this.PrimaryObjectContainer.Find(modelObject2 => object.Equals(thisAsDictionary.GetKey(modelObject2), key));
 
 			// An existing entry keeps its old value; value is only stored for a newly created
 			// object.
@@ -115,8 +114,8 @@ namespace Vector.Reusable.ModelFramework
 			var thisAsDictionary = this as ISetAsDictionary<T_Key, T_Value>;
 			valueOut = null;
 
-			// Matching is by key reference, as in SetInDictionary.
-			T_ModelObject modelObject = this.PrimaryObjectContainer.Find(modelObject2 => thisAsDictionary.GetKey(modelObject2) == key);
+			// Matching is by key value, as in SetInDictionary.
+			T_ModelObject modelObject = this.PrimaryObjectContainer.Find(modelObject2 => object.Equals(thisAsDictionary.GetKey(modelObject2), key));
 
 			if (null != modelObject)
 			{

@@ -433,8 +433,10 @@ namespace Vector.Reusable.ModelFramework
 							Trace.TraceWarning(e.Message); 
 						}
 						
-						// The collection list stays active after a failed conversion until a later
-						// successful load clears it.
+						// A failed load stops collecting and clears the converter cache, as a
+						// successful load does.
+						FinishCollectingDeSerializedModelObjects();
+						mDictVersionConverters.Clear();
 						return false;
 					}
 					nextInputStream = convertedStream;
@@ -475,6 +477,8 @@ namespace Vector.Reusable.ModelFramework
             catch (Exception e)
             {
 				Trace.TraceWarning(e.Message); 
+				FinishCollectingDeSerializedModelObjects();
+				mDictVersionConverters.Clear();
                 return false;
             }
   			finally{
@@ -489,7 +493,11 @@ namespace Vector.Reusable.ModelFramework
 				Monitor.Exit(typeof(SerializableModel));
 			}
 			if(model == null)
-			{ return false; }
+			{
+				FinishCollectingDeSerializedModelObjects();
+				mDictVersionConverters.Clear();
+				return false;
+			}
 			
 			// Order matters: the root is adopted first, then converters post-process the recorded
 			// objects, then recording stops, then link callbacks are set up on the final object
