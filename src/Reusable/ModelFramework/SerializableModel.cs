@@ -124,11 +124,14 @@ namespace Vector.Reusable.ModelFramework
 		}
 		
 		/// <summary>
-		/// Disables collection of model objects during deserialization into mDeSerializedModelObjects.
+		/// Disables collection of model objects during deserialization into mDeSerializedModelObjects
+		/// and forgets the converters used, as every load does at its end, failed or not.
 		/// </summary>
 		private void FinishCollectingDeSerializedModelObjects()
 		{
 			mDeSerializedModelObjects = null;
+			// Clearing the cache lets the next load ask GetVersionConverterForVersion again.
+			mDictVersionConverters.Clear();
 		}
 		
 		/// <summary>
@@ -433,10 +436,7 @@ namespace Vector.Reusable.ModelFramework
 							Trace.TraceWarning(e.Message); 
 						}
 						
-						// A failed load stops collecting and clears the converter cache, as a
-						// successful load does.
 						FinishCollectingDeSerializedModelObjects();
-						mDictVersionConverters.Clear();
 						return false;
 					}
 					nextInputStream = convertedStream;
@@ -478,7 +478,6 @@ namespace Vector.Reusable.ModelFramework
             {
 				Trace.TraceWarning(e.Message); 
 				FinishCollectingDeSerializedModelObjects();
-				mDictVersionConverters.Clear();
                 return false;
             }
   			finally{
@@ -495,7 +494,6 @@ namespace Vector.Reusable.ModelFramework
 			if(model == null)
 			{
 				FinishCollectingDeSerializedModelObjects();
-				mDictVersionConverters.Clear();
 				return false;
 			}
 			
@@ -506,8 +504,6 @@ namespace Vector.Reusable.ModelFramework
 			CallConvertersForDeSerializedModelObjects();
 			FinishCollectingDeSerializedModelObjects();
 			InitLinkDeletedCallbacksOfAllObjectSetsAfterDeserialization();
-			// Clearing the cache lets the next load ask GetVersionConverterForVersion again.
-			mDictVersionConverters.Clear();
 			TriggerNotifyModelLoaded();
 			return true;
 		}
