@@ -128,6 +128,12 @@ namespace WaveformEditor.Model.Tests
             Assert.All(log.Skip(2), entry => Assert.StartsWith("post ", entry));
             Assert.Equal(model.GetAllModelObjects().Count(), log.Count - 2);
 
+            // A file without a version runs the whole chain.
+            var unversioned = new TestModel();
+            unversioned.mConverters[1] = new RenamingConverter(log);
+            Assert.True(unversioned.ReadFromDataContract<TestModel>(Regex.Replace(xml, "<FileFormatVersion[^>]*>3</FileFormatVersion>", ""), sAssembly));
+            Assert.Equal("A2", unversioned.Root.Items.PrimaryObjectContainer[0].Name);
+
             var newer = new TestModel();
             Assert.False(newer.ReadFromDataContract<TestModel>(WithVersion(xml, 4), sAssembly));
             Assert.Null(newer.Root);
@@ -159,15 +165,15 @@ namespace WaveformEditor.Model.Tests
             Assert.Equal(1, items.Count);
             string value;
             Assert.True(items.TryGetFromDictionary("a", out value));
-            Assert.Equal("1", value);
+            Assert.Equal("2", value);
             Assert.False(items.TryGetFromDictionary("b", out value));
             Assert.Null(value);
 
             // Keys read back from a file are other instances of equal strings.
             ItemSet loaded = model.CloneModel<TestModel>(sAssembly).Root.Items;
             Assert.True(loaded.TryGetFromDictionary("a", out value));
-            Assert.Equal("1", value);
-            loaded.SetInDictionary("a", "2");
+            Assert.Equal("2", value);
+            loaded.SetInDictionary("a", "3");
             Assert.Equal(1, loaded.Count);
         }
     }

@@ -9,9 +9,10 @@ using Xunit;
 namespace WaveformEditor.Model.Tests
 {
     /// <summary>
-    /// Logs what it is told, for items and settings only, prefixed with its name.
+    /// Logs what it is told, for items and settings only, prefixed with its name. It also compares
+    /// items, and is told of each change once all the same.
     /// </summary>
-    internal class RecordingObserver : IModelObserver<TestItem>, IModelObserver<TestSettings>, IModelEvents
+    internal class RecordingObserver : IModelObserver<TestItem>, IModelObserver<TestSettings>, IModelEvents, IComparer<TestItem>
     {
         private readonly string mName;
         private readonly List<string> mLog;
@@ -44,6 +45,7 @@ namespace WaveformEditor.Model.Tests
         public void ModelCleared() { Log("cleared"); }
         public void ModelDisposed() { Log("disposed"); }
         public void ModelLoaded() { Log("loaded"); }
+        public int Compare(TestItem x, TestItem y) { return string.CompareOrdinal(x.Name, y.Name); }
     }
 
     public class ModelFrameworkObserverTests

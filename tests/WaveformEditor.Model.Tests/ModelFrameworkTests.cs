@@ -51,6 +51,10 @@ namespace WaveformEditor.Model.Tests
                 "  [Link 0-0] TestRoot \"root\"::TestItem \"A\"::TestItem \"A1\"",
                 "  [Link 0-1] TestRoot \"root\"::TestItem \"B\""), model.DumpToString());
             Assert.True(model.IsModelConsistent());
+            // Links that form a cycle are checked once.
+            a.Related.AddLink(b);
+            b.Related.AddLink(a);
+            Assert.True(model.IsModelConsistent());
             Assert.Equal(1, a.IndexInMasterContainer);
             Assert.Same(a, a1.LogicalParent);
             Assert.Same(root, root.Settings.LogicalParent);

@@ -117,6 +117,9 @@ namespace WaveformEditor.Model.Tests.ModelFrameworkModel
         [DataMember, Child]
         private ItemSet mParts;
 
+        [DataMember, Link(Type = 3)]
+        private ItemLinkSet mRelated;
+
         public string Name
         {
             get { return mName; }
@@ -132,6 +135,11 @@ namespace WaveformEditor.Model.Tests.ModelFrameworkModel
         public ItemSet Parts
         {
             get { return CreateOrGetObjectSet(ref mParts, () => new ItemSet(this)); }
+        }
+
+        public ItemLinkSet Related
+        {
+            get { return CreateOrGetObjectSet(ref mRelated, () => new ItemLinkSet(this)); }
         }
     }
 

@@ -78,6 +78,8 @@ namespace WaveformEditor.Model.Tests
             ICurveViewAspect boolean = AddCurve(model, EnumCurveType.Boolean, "On").CurveViewAspect;
             boolean.SetYValueMinMax(5, 9);
             Assert.Equal(new[] { 0.0, 1.0 }, new[] { boolean.Minimum, boolean.Maximum });
+            boolean.CopyValuesFrom(aspect, boolean.Parent);
+            Assert.Equal(aspect, boolean);
         }
 
         [Fact]
@@ -98,6 +100,9 @@ namespace WaveformEditor.Model.Tests
             sine.Period = new ValueWrapper("1000");
             Assert.Equal(251, sine.TimeValues.Length);
             Assert.InRange(sine.YValues.Max(), 1.99, 2.0);
+            // Limited to 5000 points, a long sine keeps more than half of them.
+            sine.Duration = new ValueWrapper("24000");
+            Assert.InRange(sine.TimeValues.Length, 2500, 5002);
 
             var pulse = AddSegment<Pulse>(curve, "10", "0", "0");
             pulse.Amplitude = new ValueWrapper("1");

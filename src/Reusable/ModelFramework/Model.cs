@@ -271,10 +271,12 @@ namespace Vector.Reusable.ModelFramework
         {
             TriggerNotifyModelBecomingInvalid();
             // The order matters: observers are warned first, then objects are disposed, then the
-            // subclass releases its resources, and observers hear of disposal last.
+            // subclass releases its resources, and observers hear of disposal last. The idle
+            // handler is detached too, so the static event no longer holds the model.
             InternalClearModelWithoutUpdateEvents();
             DoDisposeModel();
             TriggerNotifyModelDisposed();
+            CancelIdleListening();
         }
 
         public virtual void MustDeleteMasterObject(ModelObject modelObject)

@@ -203,7 +203,7 @@ namespace Vector.Reusable.ModelFramework
         /// <summary>
         /// Collects the generic arguments of all interfaces, not only IModelObserver&lt;T&gt;. A
         /// type argument from an unrelated generic interface therefore also lands in this list.
-        /// Types shared by several interfaces are added once for each interface.
+        /// Types shared by several interfaces are added once, so each is notified once.
         /// </summary>
         protected IList<Type> GetGenericObserverArgumentTypesOfObserver(IModelObserver modelObserver)
         {
@@ -218,6 +218,7 @@ namespace Vector.Reusable.ModelFramework
                     var interfaceGenericArguments = currInterface.GetGenericArguments();
                     foreach(var argType in interfaceGenericArguments)
                     {
+                        if (mDictGenericTypeArgumentsOfModelObserver[modelObserver].Contains(argType)) continue;
                         mDictGenericTypeArgumentsOfModelObserver.Add(modelObserver, argType);
                     }
                 }

@@ -140,8 +140,10 @@ namespace Vector.Reusable.ModelFramework
         protected T_ObjectSet CreateOrGetObjectSet<T_ObjectSet>(ref T_ObjectSet objectSet, CreateNewObject<T_ObjectSet> createNewObjectSet)
             where T_ObjectSet : class, IModelObjectSet
         {
-            // Taken before CreateOrGetNeutralObjectSet fills the field, so registration as child
-            // or link set happens only on the call that actually created the set.
+            // Taken under the lock before CreateOrGetNeutralObjectSet fills the field, so
+            // registration as child or link set happens only on the call that actually created
+            // the set.
+            Monitor.Enter(this);
             bool objectSetMustBeInitialized = (null == objectSet);
 
             T_ObjectSet objectSetInstance = CreateOrGetNeutralObjectSet<T_ObjectSet>(ref objectSet, createNewObjectSet);
@@ -162,6 +164,7 @@ namespace Vector.Reusable.ModelFramework
                     MakeLinkedObjectSet<T_ObjectSet>(ref objectSet, linkType);                    
                 }
             }
+            Monitor.Exit(this);
             // Returns the instance from the creating call; registration only adds it to
             // OutgoingSetReferences.
             return objectSetInstance;
@@ -892,11 +895,16 @@ namespace Vector.Reusable.ModelFramework
 
         /// <summary>
         /// Returns false as soon as any child or linked object has UniqueKey 0, that is, was
-        /// deleted while still referenced. Links are recursed into too, so a cycle of links would
-        /// recurse without end.
+        /// deleted while still referenced. Links are recursed into too; each object is checked
+        /// once per call, so a cycle of links ends.
         /// </summary>
-        public bool AreSubObjectsConsistent()
+        public bool AreSubObjectsConsistent(HashSet<ModelObject> checkedObjects = null)
         {
+            checkedObjects = checkedObjects ?? new HashSet<ModelObject>();
+            if (!checkedObjects.Add(this))
+            {
+                return true;
+            }
             foreach (var sinlgeChild in State.SingleChilds.OrderBy(obj => obj.GetDumpString()))
             {
                 // Rekursion
@@ -905,7 +913,7 @@ namespace Vector.Reusable.ModelFramework
                     return false;
                 }
 
-                if (!sinlgeChild.AreSubObjectsConsistent())
+                if (!sinlgeChild.AreSubObjectsConsistent(checkedObjects))
                 {
                     return false;
                 }
@@ -924,7 +932,7 @@ namespace Vector.Reusable.ModelFramework
                             return false;
                         }
 
-                        if (!child.AreSubObjectsConsistent())
+                        if (!child.AreSubObjectsConsistent(checkedObjects))
                         {
                             return false;
                         }
@@ -940,7 +948,7 @@ namespace Vector.Reusable.ModelFramework
                     return false;
                 }
 
-                if (!link.AreSubObjectsConsistent())
+                if (!link.AreSubObjectsConsistent(checkedObjects))
                 {
                     return false;
                 }
@@ -958,7 +966,7 @@ namespace Vector.Reusable.ModelFramework
                             return false;
                         }
 
-                        if (!link.AreSubObjectsConsistent())
+                        if (!link.AreSubObjectsConsistent(checkedObjects))
                         {
                             return false;
                         }

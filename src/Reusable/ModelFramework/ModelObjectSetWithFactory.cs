@@ -95,14 +95,13 @@ namespace Vector.Reusable.ModelFramework
 			// Keys are compared by value (Equals), so an equal but distinct key instance is found.
 			T_ModelObject modelObject = this.PrimaryObjectContainer.Find(modelObject2 => object.Equals(thisAsDictionary.GetKey(modelObject2), key));
 
-			// An existing entry keeps its old value; value is only stored for a newly created
-			// object.
+			// A missing entry is created; the value is stored in a new or an existing entry.
 			if (null == modelObject)
 			{
 				modelObject = this.CreateAndAdd();
 				thisAsDictionary.SetKey(modelObject, key);
-				thisAsDictionary.SetValue(modelObject, value);
 			}
+			thisAsDictionary.SetValue(modelObject, value);
 
 			return modelObject;
 		}

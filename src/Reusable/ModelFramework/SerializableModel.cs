@@ -254,9 +254,8 @@ namespace Vector.Reusable.ModelFramework
 		{
 			MemoryStream stream = new MemoryStream();
 			try{
-				// The assembly argument is not used here; known types come from T_Model's own
-				// assembly.
-				WriteAsDataContract<T_Model>(stream, typeof(T_Model).Assembly, string.Empty);
+				// Known types come from the given assembly.
+				WriteAsDataContract<T_Model>(stream, assemblyContainingModel, string.Empty);
 				string result = System.Text.Encoding.UTF8.GetString(stream.ToArray());
 				stream.Close();
 				return result;
@@ -272,18 +271,18 @@ namespace Vector.Reusable.ModelFramework
 		/// </summary>
 		/// <typeparam name="T_Model"></typeparam>
 		/// <param name="assemblyContainingModel"></param>
-		/// <returns></returns>
+		/// <returns>The clone, or null when writing or reading fails.</returns>
 		public T_Model CloneModel<T_Model>(Assembly assemblyContainingModel) where T_Model : SerializableModel, new()
 		{
 			using (MemoryStream stream = new MemoryStream())
 			{
-				WriteAsDataContract<T_Model>(stream, assemblyContainingModel, string.Empty);
+				bool written = WriteAsDataContract<T_Model>(stream, assemblyContainingModel, string.Empty);
 				// The stream is left at its end after writing; ReadFromDataContract seeks to the
 				// start itself, so no rewind is needed here.
 				T_Model clone = new T_Model();
-				clone.ReadFromDataContract<T_Model>(stream, assemblyContainingModel);
+				bool read = written && clone.ReadFromDataContract<T_Model>(stream, assemblyContainingModel);
 				stream.Close();
-				return clone;
+				return read ? clone : null;
 			}
 		}
 
@@ -315,9 +314,12 @@ namespace Vector.Reusable.ModelFramework
 				// the data contract namespace of this assembly.
 				XElement element = el.Element(XName.Get("FileFormatVersion", "http://schemas.datacontract.org/2004/07/Vector.Reusable.ModelFramework"));
 				// A missing version element yields -1, which is lower than any current version, so
-				// the whole converter chain runs from -1.
+				// the whole converter chain runs from -1 on the rewound stream.
 				if(element == null)
-				{ return -1; }
+				{
+					stream.Seek(0, SeekOrigin.Begin);
+					return -1;
+				}
 				int value;
 				if(int.TryParse(element.Value, out value))
 				{

@@ -346,7 +346,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Curve
 
                 for (int i = 0; i <= lastIndex; i++)
                 {
-                    if (modified.Length > 0)
+                    if (i > 0)
                     {
                         modified += Environment.NewLine;
                     }
@@ -401,14 +401,15 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Curve
             Name = other.Name;
             Unit = other.Unit;
             Namespace = other.Namespace;
-            SetYValueMinMax(other.Minimum, other.Maximum);
             SamplingRate = other.SamplingRate;
             Comment = other.Comment;
-            // Parent is set before Type and States, so those two changes use the new model's
+            // Parent is set before Type, range and States, so those changes use the new model's
             // action manager.
             Parent = copiedModel;
             // LAST ACTION
             Type = other.Type;      // must be last action  since when changing from States to Non-States certain Properties can not be accessed                    
+            // The range follows the type, which decides whether the stored range applies.
+            SetYValueMinMax(other.Minimum, other.Maximum);
 
             // States are deep-copied into new CurveStateValue instances so the two aspects never
             // share state objects.

@@ -53,8 +53,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
                 // ReSharper disable PossibleNullReferenceException
                 // --> Warnung unterdrückt (nullchecks am Anfang der Methode)
                 var versionAttribute = waveformDataElement.Attribute("version");
-                // A missing version attribute throws and ends in Fail; an unparsable value becomes
-                // 0, which needs no conversion.
+                // A missing or unparsable version attribute throws and ends in Fail.
                 var version = ParseBasicType<double>(versionAttribute.Value);
 
                 // Check whether a conversion to latest version is necessary
@@ -134,8 +133,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
             }
 
             XAttribute typeAttribute = propertyElement.Attribute("type");
-            // A missing type attribute throws here; an unparsable type falls back to the enum's
-            // default value.
+            // A missing or unparsable type attribute throws here.
             var partialModel = new PartialWaveformEditorModel(ParseBasicType<EnumCurveType>(typeAttribute.Value), model);
 
             XAttribute waveformName = waveformElement.Attribute("name");
@@ -152,7 +150,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
             XAttribute waveformId = waveformElement.Attribute("id");
             if (waveformId != null)
             {
-                // An unparsable id becomes Guid.Empty.
+                // An unparsable id throws and fails the load.
                 partialModel.Id = ParseBasicType<Guid>(waveformId.Value);
             }
 
@@ -280,8 +278,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
                 return false;
             }
 
-            // An unknown type text parses to the enum default, which may match a case or end in
-            // false.
+            // An unknown type text throws; a number that names no segment type ends in false.
             var type = ParseBasicType<EnumSegmentType>(typeAttribute.Value);
             switch (type)
             {
@@ -464,7 +461,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
                 if(typeof(T) == typeof(double) || typeof(T) == typeof(float) || typeof(T) == typeof(decimal))
                 {
                     // Comma becomes a dot so "1,5" reads as 1.5; a thousands separator like
-                    // "1,000.5" then fails to parse and yields the default.
+                    // "1,000.5" then fails to parse.
                     stringToParse = stringToParse.Replace(',', '.');
                 }
 
@@ -478,9 +475,9 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
             }
             catch (Exception)
             {
-                // Any parse error, including a null string, yields default(T): 0, false or
-                // Guid.Empty.
-                return default(T);
+                // Any parse error, including a null string, is passed on, so DeSerialize reports
+                // Fail rather than a load with default values.
+                throw;
             }
         }
 

@@ -55,11 +55,11 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Segments
                 var x = new List<double>();
                 // The step is 250 samples per period. Example: period 1000 gives dx = 4.
                 double dx = Period.DoubleValue / 250;
-                // Limits the curve to about 5000 points by widening the step by a factor of 3π
-                // until the sample count is within the limit.
+                // Limits the curve to about 5000 points by doubling the step until the sample
+                // count is within the limit, so at least half the limit is kept.
                 while (Duration.IntegerValue / dx > 5000)
                 {
-                    dx *= 3 * Math.PI;
+                    dx *= 2;
                 }
 
                 double t = dx;

@@ -103,9 +103,9 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Segments
                 }
 
                 int intValue;
-                // Integer parsing uses the current culture and the default integer style, so "1.5"
-                // or "1e3" are valid doubles but not valid integers.
-                if (this.ValidInteger = int.TryParse(newValue, out intValue))
+                // Integer parsing uses the invariant culture and the integer style, so "1.5" or
+                // "1e3" are valid doubles but not valid integers.
+                if (this.ValidInteger = int.TryParse(newValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out intValue))
                 {
                     this.IntegerValue = intValue;
                 }
