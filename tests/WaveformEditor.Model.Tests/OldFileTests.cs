@@ -6,7 +6,7 @@ using Xunit;
 namespace WaveformEditor.Model.Tests
 {
     /// <summary>
-    /// Loading files of older versions through the compiled converter stylesheets (W5).
+    /// Loading files of older versions through the compiled converter stylesheets.
     /// </summary>
     public class OldFileTests
     {

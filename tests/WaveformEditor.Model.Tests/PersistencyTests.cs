@@ -9,7 +9,7 @@ using static WaveformEditor.Model.Tests.WaveformModelTests;
 namespace WaveformEditor.Model.Tests
 {
     /// <summary>
-    /// Saving and loading the model as XML (W4).
+    /// Saving and loading the model as XML.
     /// </summary>
     public class PersistencyTests
     {

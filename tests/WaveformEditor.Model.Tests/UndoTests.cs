@@ -8,7 +8,7 @@ using Xunit;
 namespace WaveformEditor.Model.Tests
 {
     /// <summary>
-    /// Recording, undo and redo of curve edits through the model's VActionManager (U1).
+    /// Recording, undo and redo of curve edits through the model's VActionManager.
     /// </summary>
     public class UndoTests
     {

@@ -10,7 +10,7 @@ using static WaveformEditor.Model.Tests.WaveformModelTests;
 namespace WaveformEditor.Model.Tests
 {
     /// <summary>
-    /// Validation of curves and segments (W6).
+    /// Validation of curves and segments.
     /// </summary>
     public class ValidationTests
     {

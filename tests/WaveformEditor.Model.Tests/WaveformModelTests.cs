@@ -11,7 +11,7 @@ using Xunit;
 namespace WaveformEditor.Model.Tests
 {
     /// <summary>
-    /// Curves, segments, the segment collection, parameter data and ModelValidated (W1-W3, W7, W8).
+    /// Curves, segments, the segment collection, parameter data and ModelValidated.
     /// </summary>
     public class WaveformModelTests
     {
