@@ -32,7 +32,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
             }
 
             // Waveform-Elemente
-            XElement waveformDataElement = xDocument.Element(VocabularyPersistence.Namespace + "WaveformEditor");
+            XElement waveformDataElement = xDocument.Element(VocabularyPersistence.Namespace + VocabularyPersistence.WaveformEditor);
             if (waveformDataElement == null)
             {
                 // A missing root element also leaves the model unchanged.
@@ -52,16 +52,16 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
             {
                 // ReSharper disable PossibleNullReferenceException
                 // --> Warnung unterdrückt (nullchecks am Anfang der Methode)
-                var versionAttribute = waveformDataElement.Attribute("version");
+                var versionAttribute = waveformDataElement.Attribute(VocabularyPersistence.Version);
                 // A missing or unparsable version attribute throws and ends in Fail.
                 var version = ParseBasicType<double>(versionAttribute.Value);
 
                 // Check whether a conversion to latest version is necessary
-                Type converType = ModelConverter.ConversionRequired(version);
-                if (converType != null)
+                Type converterType = ModelConverter.ConversionRequired(version);
+                if (converterType != null)
                 {
                     // Loading the stylesheet may throw; the outer catch turns this into Fail.
-                    var converter = new ModelConverter(converType);
+                    var converter = new ModelConverter(converterType);
                     
                     XDocument newDocument;
                     if (!converter.Convert(xDocument, out newDocument))
@@ -92,7 +92,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
 
 
                 // Curves loaded before a failure stay in the model.
-                foreach (XElement partialWaveformModel in waveformDataElement.Elements(VocabularyPersistence.Namespace + "Waveform"))
+                foreach (XElement partialWaveformModel in waveformDataElement.Elements(VocabularyPersistence.Namespace + VocabularyPersistence.Waveform))
                 {
                     // Maximale Anzahl von Kurven ist hier gleich der Anzahl der Kanäle
                     if (counter == 10)
@@ -126,17 +126,17 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
         private static bool DeSerializePartialModel(XElement waveformElement, WaveformEditorModel model)
         {
             // A curve without a Properties element fails the whole load.
-            XElement propertyElement = waveformElement.Element(VocabularyPersistence.Namespace + "Properties");
+            XElement propertyElement = waveformElement.Element(VocabularyPersistence.Namespace + VocabularyPersistence.Properties);
             if (propertyElement == null)
             {
                 return false;
             }
 
-            XAttribute typeAttribute = propertyElement.Attribute("type");
+            XAttribute typeAttribute = propertyElement.Attribute(VocabularyPersistence.Type);
             // A missing or unparsable type attribute throws here.
             var partialModel = new PartialWaveformEditorModel(ParseBasicType<EnumCurveType>(typeAttribute.Value), model);
 
-            XAttribute waveformName = waveformElement.Attribute("name");
+            XAttribute waveformName = waveformElement.Attribute(VocabularyPersistence.Name);
             if (waveformName != null)
             {
                 var curveViewAspect = partialModel.CurveViewAspect as CurveViewAspect;
@@ -147,7 +147,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
                 }
             }
 
-            XAttribute waveformId = waveformElement.Attribute("id");
+            XAttribute waveformId = waveformElement.Attribute(VocabularyPersistence.Id);
             if (waveformId != null)
             {
                 // An unparsable id throws and fails the load.
@@ -160,7 +160,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
                 return false;
             }
 
-            var segmentsElement = waveformElement.Element(VocabularyPersistence.Namespace + "Segments");
+            var segmentsElement = waveformElement.Element(VocabularyPersistence.Namespace + VocabularyPersistence.Segments);
 
             if (segmentsElement != null)
             {
@@ -191,41 +191,41 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
                 return false;
             }
 
-            var value = propertyElement.Attribute("yValueUnit");
+            var value = propertyElement.Attribute(VocabularyPersistence.YValueUnit);
 
             if (value != null)
             {
                 properties.Unit = value.Value;
             }
 
-            value = propertyElement.Attribute("nameSpace");
+            value = propertyElement.Attribute(VocabularyPersistence.NameSpace);
 
             if (value != null)
             {
                 properties.Namespace = value.Value;
             }
 
-            value = propertyElement.Attribute("comment");
+            value = propertyElement.Attribute(VocabularyPersistence.Comment);
 
             if (value != null)
             {
                 properties.Comment = value.Value;
             }
 
-            value = propertyElement.Attribute("samplingRate");
+            value = propertyElement.Attribute(VocabularyPersistence.SamplingRate);
 
             if (value != null)
             {
                 properties.SamplingRate = ParseBasicType<uint>(value.Value);
             }
 
-            value = propertyElement.Attribute("yValueMin");
+            value = propertyElement.Attribute(VocabularyPersistence.YValueMin);
 
             // yValueMin and yValueMax are required; a missing one throws and is caught in
             // DeSerialize as Fail.
             double minValue = ParseBasicType<double>(value.Value);
 
-            value = propertyElement.Attribute("yValueMax");
+            value = propertyElement.Attribute(VocabularyPersistence.YValueMax);
 
             double maxValue = ParseBasicType<double>(value.Value);
 
@@ -240,8 +240,8 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
             // Every child element of Properties is read as a state; missing name or value throws.
             foreach (var stateValue in propertyElement.Elements())
             {
-                var name = stateValue.Attribute("name");
-                var val = stateValue.Attribute("value");
+                var name = stateValue.Attribute(VocabularyPersistence.Name);
+                var val = stateValue.Attribute(VocabularyPersistence.StateValue);
                 var sv = new CurveStateValue
                 {
                     Name = name.Value,
@@ -250,10 +250,10 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
                 ;
 
                 // Without an id attribute the state keeps the id set by its constructor.
-                var guid = stateValue.Attribute("id");
-                if (guid != null)
+                var idAttribute = stateValue.Attribute(VocabularyPersistence.Id);
+                if (idAttribute != null)
                 {
-                    sv.Id = ParseBasicType<Guid>(guid.Value);
+                    sv.Id = ParseBasicType<Guid>(idAttribute.Value);
                 }
 
                 properties.StatesInternal.Add(sv);
@@ -271,7 +271,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
         /// </returns>
         private static bool DeserializeSegment(XElement segmentElement, PartialWaveformEditorModel partialModel)
         {
-            var typeAttribute = segmentElement.Attribute("type");
+            var typeAttribute = segmentElement.Attribute(VocabularyPersistence.Type);
         
             if (typeAttribute == null)
             {
@@ -311,7 +311,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
                 return false;
             }
             // Tau
-            var val = segmentElement.Element(VocabularyPersistence.Namespace + "Tau");
+            var val = segmentElement.Element(VocabularyPersistence.Namespace + VocabularyPersistence.Tau);
             if (val != null)
             {
                 exponential.Tau = new ValueWrapper(val.Value);
@@ -381,7 +381,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
             }
             DoDeserializeSine(segmentElement, pulse);
             // Duty Cycle
-            var val = segmentElement.Element(VocabularyPersistence.Namespace + "DutyCycle");
+            var val = segmentElement.Element(VocabularyPersistence.Namespace + VocabularyPersistence.DutyCycle);
             if (val != null)
             {
                 pulse.DutyCycle = new ValueWrapper(val.Value);
@@ -406,28 +406,28 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
 
             // Parent is set first, before Duration, Start and Stop are assigned.
             segment.Parent = partialModel;
-            var iInterpolated = segmentElement.Attribute("linearInterpolation");
-            if (iInterpolated != null)
+            var linearInterpolationAttribute = segmentElement.Attribute(VocabularyPersistence.LinearInterpolation);
+            if (linearInterpolationAttribute != null)
             {
-                isLinearInterpolated = ParseBasicType<bool>(iInterpolated.Value);
+                isLinearInterpolated = ParseBasicType<bool>(linearInterpolationAttribute.Value);
             }
 
-            var val1 = segmentElement.Element(VocabularyPersistence.Namespace + "Duration");
-            var val2 = segmentElement.Element(VocabularyPersistence.Namespace + "Start");
-            var val3 = segmentElement.Element(VocabularyPersistence.Namespace + "Stop");
+            var durationElement = segmentElement.Element(VocabularyPersistence.Namespace + VocabularyPersistence.Duration);
+            var startElement = segmentElement.Element(VocabularyPersistence.Namespace + VocabularyPersistence.Start);
+            var stopElement = segmentElement.Element(VocabularyPersistence.Namespace + VocabularyPersistence.Stop);
 
-            if (val1 != null)
+            if (durationElement != null)
             {
                 // Missing Duration, Start or Stop keep the segment's own defaults.
-                segment.Duration = new ValueWrapper(val1.Value);                
+                segment.Duration = new ValueWrapper(durationElement.Value);                
             }
-            if (val2 != null)
+            if (startElement != null)
             {
-                segment.Start = new ValueWrapper(val2.Value);                
+                segment.Start = new ValueWrapper(startElement.Value);                
             }
-            if (val3 != null)
+            if (stopElement != null)
             {
-                segment.Stop = new ValueWrapper(val3.Value);                
+                segment.Stop = new ValueWrapper(stopElement.Value);                
             }
             segment.LinearInterpolation = isLinearInterpolated;
             // This method never fails.
@@ -441,7 +441,7 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
         /// <param name="seg">The seg.</param>
         private static void SetId(XElement segmentElement, BaseSegment seg)
         {
-            var id = segmentElement.Attribute("id");
+            var id = segmentElement.Attribute(VocabularyPersistence.Id);
             if (id != null)
             {
                 seg.Id = ParseBasicType<Guid>(id.Value);
@@ -488,28 +488,28 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
         private static void DoDeserializeSine(XContainer segmentElement, Sine sine)
         {
             // Amplitude
-            var val = segmentElement.Element(VocabularyPersistence.Namespace + "Amplitude");
+            var val = segmentElement.Element(VocabularyPersistence.Namespace + VocabularyPersistence.Amplitude);
             if (val != null)
             {
                 sine.Amplitude = new ValueWrapper(val.Value);
             }
 
             // Period
-            val = segmentElement.Element(VocabularyPersistence.Namespace + "Period");
+            val = segmentElement.Element(VocabularyPersistence.Namespace + VocabularyPersistence.Period);
             if (val != null)
             {
                 sine.Period = new ValueWrapper(val.Value);
             }
 
             // Phase
-            val = segmentElement.Element(VocabularyPersistence.Namespace + "Phase");
+            val = segmentElement.Element(VocabularyPersistence.Namespace + VocabularyPersistence.Phase);
             if (val != null)
             {
                 sine.Phase = new ValueWrapper(val.Value);
             }
 
             // Offset
-            val = segmentElement.Element(VocabularyPersistence.Namespace + "Offset");
+            val = segmentElement.Element(VocabularyPersistence.Namespace + VocabularyPersistence.Offset);
             if (val != null)
             {
                 sine.Offset = new ValueWrapper(val.Value);                

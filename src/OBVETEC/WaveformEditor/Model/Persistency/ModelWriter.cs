@@ -26,25 +26,25 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
             {
                 // The version is formatted with the invariant culture so the attribute always uses
                 // a dot as decimal separator, e.g. 1.0 rather than 1,0.
-                var root = new XElement(VocabularyPersistence.Namespace + "WaveformEditor",
-                    new XAttribute("version", String.Format(CultureInfo.InvariantCulture, "{0:0.0}", WaveformEditorModel.CurrentFileFormatVersion)));
+                var root = new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.WaveformEditor,
+                    new XAttribute(VocabularyPersistence.Version, String.Format(CultureInfo.InvariantCulture, "{0:0.0}", WaveformEditorModel.CurrentFileFormatVersion)));
                 foreach (var partialWaveformEditorModel in model.PartialWaveformEditorModels)
                 {
-                    var waveform = new XElement(VocabularyPersistence.Namespace + "Waveform", new XAttribute("name", partialWaveformEditorModel.CurveViewAspect.Name), new XAttribute("id", partialWaveformEditorModel.Id));
+                    var waveform = new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.Waveform, new XAttribute(VocabularyPersistence.Name, partialWaveformEditorModel.CurveViewAspect.Name), new XAttribute(VocabularyPersistence.Id, partialWaveformEditorModel.Id));
 
-                    var properties = new XElement(VocabularyPersistence.Namespace + "Properties",
-                        new XAttribute("type", partialWaveformEditorModel.CurveViewAspect.Type.ToString()),
-                        new XAttribute("yValueMin", partialWaveformEditorModel.CurveViewAspect.Minimum),
-                        new XAttribute("yValueMax", partialWaveformEditorModel.CurveViewAspect.Maximum),
-                        new XAttribute("comment", partialWaveformEditorModel.CurveViewAspect.Comment),
-                        new XAttribute("samplingRate", partialWaveformEditorModel.CurveViewAspect.SamplingRate),
-                        new XAttribute("linearInterpolation", true));
+                    var properties = new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.Properties,
+                        new XAttribute(VocabularyPersistence.Type, partialWaveformEditorModel.CurveViewAspect.Type.ToString()),
+                        new XAttribute(VocabularyPersistence.YValueMin, partialWaveformEditorModel.CurveViewAspect.Minimum),
+                        new XAttribute(VocabularyPersistence.YValueMax, partialWaveformEditorModel.CurveViewAspect.Maximum),
+                        new XAttribute(VocabularyPersistence.Comment, partialWaveformEditorModel.CurveViewAspect.Comment),
+                        new XAttribute(VocabularyPersistence.SamplingRate, partialWaveformEditorModel.CurveViewAspect.SamplingRate),
+                        new XAttribute(VocabularyPersistence.LinearInterpolation, true));
                     // The unit is left out when null, while an empty unit string is still written
                     // as an empty attribute.
                     if(partialWaveformEditorModel.CurveViewAspect.Unit != null)
-                        properties.Add(new XAttribute("yValueUnit", partialWaveformEditorModel.CurveViewAspect.Unit));
+                        properties.Add(new XAttribute(VocabularyPersistence.YValueUnit, partialWaveformEditorModel.CurveViewAspect.Unit));
                     if(!String.IsNullOrEmpty(partialWaveformEditorModel.CurveViewAspect.Namespace))
-                        properties.Add(new XAttribute("nameSpace", partialWaveformEditorModel.CurveViewAspect.Namespace));
+                        properties.Add(new XAttribute(VocabularyPersistence.NameSpace, partialWaveformEditorModel.CurveViewAspect.Namespace));
 
                     // State elements are written only for curves of type States; other curve types
                     // carry no State children even if their States list has entries.
@@ -52,16 +52,16 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
                     {
                         foreach (CurveStateValue stateValue in partialWaveformEditorModel.CurveViewAspect.States)
                         {
-                            XElement stateXml = new XElement(VocabularyPersistence.Namespace + "State",
-                                new XAttribute("name", stateValue.Name),
-                                new XAttribute("value", stateValue.Value.ToString(CultureInfo.InvariantCulture)),
-                                new XAttribute("id", stateValue.Id));
+                            XElement stateXml = new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.State,
+                                new XAttribute(VocabularyPersistence.Name, stateValue.Name),
+                                new XAttribute(VocabularyPersistence.StateValue, stateValue.Value.ToString(CultureInfo.InvariantCulture)),
+                                new XAttribute(VocabularyPersistence.Id, stateValue.Id));
                             properties.Add(stateXml);
                         }
                     }
                     waveform.Add(properties);
 
-                    var segments = new XElement(VocabularyPersistence.Namespace + "Segments");
+                    var segments = new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.Segments);
                     // Segment order in the file follows the order of the Segments collection, and
                     // segments of type None are skipped inside WriteSegment.
                     foreach (var segment in partialWaveformEditorModel.Segments)
@@ -111,15 +111,15 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
             if (segment.SegmentType == EnumSegmentType.None)
                 return;
 
-            XElement segmentXml = new XElement(VocabularyPersistence.Namespace + "Segment");
-            var segmentTypeAttribute = new XAttribute("type", segment.SegmentType);
-            var segmentIdAttribute = new XAttribute("id", segment.Id);
+            XElement segmentXml = new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.Segment);
+            var segmentTypeAttribute = new XAttribute(VocabularyPersistence.Type, segment.SegmentType);
+            var segmentIdAttribute = new XAttribute(VocabularyPersistence.Id, segment.Id);
             segmentXml.Add(segmentTypeAttribute);
             segmentXml.Add(segmentIdAttribute);
-            segmentXml.Add(new XAttribute("linearInterpolation", segment.LinearInterpolation.ToString(CultureInfo.InvariantCulture)));
-            segmentXml.Add(new XElement(VocabularyPersistence.Namespace + "Duration", segment.Duration.StringValue));
-            segmentXml.Add(new XElement(VocabularyPersistence.Namespace + "Start", segment.Start.StringValue));
-            segmentXml.Add(new XElement(VocabularyPersistence.Namespace + "Stop", segment.Stop.StringValue));
+            segmentXml.Add(new XAttribute(VocabularyPersistence.LinearInterpolation, segment.LinearInterpolation.ToString(CultureInfo.InvariantCulture)));
+            segmentXml.Add(new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.Duration, segment.Duration.StringValue));
+            segmentXml.Add(new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.Start, segment.Start.StringValue));
+            segmentXml.Add(new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.Stop, segment.Stop.StringValue));
 
             switch (segment.SegmentType)
             {
@@ -146,10 +146,10 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
 
         private static void WriteSineSegment(XContainer segmentElement, Sine sine)
         {
-            segmentElement.Add(new XElement(VocabularyPersistence.Namespace + "Amplitude", sine.Amplitude.StringValue));
-            segmentElement.Add(new XElement(VocabularyPersistence.Namespace + "Period", sine.Period.StringValue));
-            segmentElement.Add(new XElement(VocabularyPersistence.Namespace + "Phase", sine.Phase.StringValue));
-            segmentElement.Add(new XElement(VocabularyPersistence.Namespace + "Offset", sine.Offset.StringValue));
+            segmentElement.Add(new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.Amplitude, sine.Amplitude.StringValue));
+            segmentElement.Add(new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.Period, sine.Period.StringValue));
+            segmentElement.Add(new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.Phase, sine.Phase.StringValue));
+            segmentElement.Add(new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.Offset, sine.Offset.StringValue));
         }
 
         /// <summary>
@@ -159,12 +159,12 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
         private static void WritePulseSegment(XContainer segmentElement, Pulse pulse)
         {
             WriteSineSegment(segmentElement, pulse);
-            segmentElement.Add(new XElement(VocabularyPersistence.Namespace + "DutyCycle", pulse.DutyCycle.StringValue));
+            segmentElement.Add(new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.DutyCycle, pulse.DutyCycle.StringValue));
         }
 
         private static void WriteExponentialSegment(XContainer segmentElement, Exponential exponential)
         {
-            segmentElement.Add(new XElement(VocabularyPersistence.Namespace + "Tau", exponential.Tau.StringValue));
+            segmentElement.Add(new XElement(VocabularyPersistence.Namespace + VocabularyPersistence.Tau, exponential.Tau.StringValue));
         }
     }
 }

@@ -70,8 +70,8 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
     public const string Type = @"type";
 
     /// <summary>
-    /// Both StateValue and Value map to "value" in spelling, but Value is an element name while
-    /// StateValue is an attribute name.
+    /// StateValue and Value differ only in case: Value is an element name, StateValue an
+    /// attribute name.
     /// </summary>
     public const string StateValue = @"value";
 
@@ -89,10 +89,6 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Persistency
 
     public const string YValue = @"yValue";
 
-    /// <summary>
-    /// Unlike its neighbours this is a plain string, not verbatim; the value is the same either
-    /// way.
-    /// </summary>
     public const string SamplingRate = "samplingRate";
 
     public const string Id = @"id";
