@@ -233,7 +233,7 @@ namespace Vector.Reusable.ModelFramework
             var rootObject = GetRootObject();
             if (null != rootObject)
             {
-                (this as IMasterObjectContainer).MustDeleteMasterObject(rootObject);
+                MustDeleteMasterObject(rootObject);
             }
             TriggerNotifyModelCleared();
         }
@@ -809,8 +809,7 @@ namespace Vector.Reusable.ModelFramework
             // find nothing.
             if (members.Length == 1)
             {
-                var retval = members[0] as FieldInfo;
-                return retval;
+                return members[0] as FieldInfo;
             }
             return null;
         }
@@ -821,8 +820,7 @@ namespace Vector.Reusable.ModelFramework
             var rootField = GetRootObjectField();
             if (null != rootField)
             {
-                object rootObject = rootField.GetValue(this);
-                return rootObject as ModelObject;
+                return rootField.GetValue(this) as ModelObject;
             }
             return null;
         }

@@ -82,10 +82,10 @@ namespace Vector.Reusable.ModelFramework
         protected delegate void DoCallObjectCreatedCaller(IModelObserver modelObserver, ModelObject modelObject);
 
         protected delegate void DoCallObjectLinkedCaller(IModelObserver modelObserver, ModelObject linkSource,
-                                                         ModelObject linkDestination, int linkTyp);
+                                                         ModelObject linkDestination, int linkType);
 
         protected delegate void DoCallObjectUnlinkedCaller(IModelObserver modelObserver, ModelObject linkSource,
-                                                           ModelObject linkDestination, int linkTyp);
+                                                           ModelObject linkDestination, int linkType);
 
         #endregion
 
@@ -456,9 +456,8 @@ namespace Vector.Reusable.ModelFramework
             System.Reflection.MethodInfo specializedMethod;
             if(!dictType2SpecializedMethod.TryGetValue(type, out specializedMethod))
             {
-                var result = genericMethod.MakeGenericMethod(new[] {type});
-                dictType2SpecializedMethod.Add(type, result);
-                specializedMethod = result; 
+                specializedMethod = genericMethod.MakeGenericMethod(new[] {type});
+                dictType2SpecializedMethod.Add(type, specializedMethod);
             }
             return specializedMethod;
         }

@@ -67,12 +67,12 @@ namespace Vector.Reusable.ModelFramework
             get
             {                
                 ModelObject parentModelObject;
-                IMasterObjectContainer parentMasterObject = (this as IMasterObject).MasterContainer;
+                IMasterObjectContainer masterContainer = (this as IMasterObject).MasterContainer;
 
-                IModelObjectSet objectSet = parentMasterObject as IModelObjectSet;
+                IModelObjectSet objectSet = masterContainer as IModelObjectSet;
                 if (objectSet == null)
                 {
-                    parentModelObject = parentMasterObject as ModelObject; // root- or link source
+                    parentModelObject = masterContainer as ModelObject; // root- or link source
                 }
                 else
                 {
@@ -207,9 +207,9 @@ namespace Vector.Reusable.ModelFramework
                 return;
             }
 
-            bool objectSetMustBeInitialized = (null == refVariable);
+            bool refVariableIsNull = (null == refVariable);
 
-            if (objectSetMustBeInitialized)
+            if (refVariableIsNull)
             {
                 changeRef(newRef);
             }
@@ -221,7 +221,7 @@ namespace Vector.Reusable.ModelFramework
             // and then nothing is set or recorded.
             ReferenceType referenceType = GetReferenceType(refVariable, ref linkType);
 
-            if (objectSetMustBeInitialized)
+            if (refVariableIsNull)
             {
                 changeRef(null);
             }
@@ -600,7 +600,7 @@ namespace Vector.Reusable.ModelFramework
 
                 // A null reference never matches, so a reference type can only be resolved after
                 // it has been stored in its field.
-                if ((val != null) && (modelObjectRef != null) && (val == (object)modelObjectRef))
+                if ((val != null) && (modelObjectRef != null) && (val == modelObjectRef))
                 {
                     var attributes = fi.GetCustomAttributes(false);                    
                     bool childAttributeIsSet = attributes.OfType<ChildAttribute>().Any();
@@ -717,8 +717,8 @@ namespace Vector.Reusable.ModelFramework
             {
                 if (derivedType != null)
                 { 
-                    var childFields = derivedType.FindMembers(MemberTypes.Field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, delegate(MemberInfo member, object criteria) { return true; }, null).Cast<FieldInfo>().ToList();
-                    fieldList.AddRange(childFields);
+                    var fieldsOfType = derivedType.FindMembers(MemberTypes.Field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, delegate(MemberInfo member, object criteria) { return true; }, null).Cast<FieldInfo>().ToList();
+                    fieldList.AddRange(fieldsOfType);
                 }
                 derivedType = derivedType.BaseType;
             }
@@ -810,17 +810,17 @@ namespace Vector.Reusable.ModelFramework
         public void DumpSubObjects(IModelDumpSink sink, int hierarchyLevel)
         {
             // Single Childs
-            foreach (var sinlgeChild in State.SingleChilds.OrderBy(obj => obj.GetDumpString()))
+            foreach (var singleChild in State.SingleChilds.OrderBy(obj => obj.GetDumpString()))
             {
                 // Dumpen
                 StringBuilder childDumpLine = new StringBuilder();
                 childDumpLine.Append(GetPrefixWhitespaces(hierarchyLevel));
                 childDumpLine.Append("[Child] ");
-                childDumpLine.Append(sinlgeChild.GetDumpString());
+                childDumpLine.Append(singleChild.GetDumpString());
                 sink.DumpLine(childDumpLine.ToString());
 
                 // Rekursion
-                sinlgeChild.DumpSubObjects(sink, hierarchyLevel + 1);                
+                singleChild.DumpSubObjects(sink, hierarchyLevel + 1);                
             }
 
             // Containerchilds - Set Members             
@@ -905,15 +905,15 @@ namespace Vector.Reusable.ModelFramework
             {
                 return true;
             }
-            foreach (var sinlgeChild in State.SingleChilds.OrderBy(obj => obj.GetDumpString()))
+            foreach (var singleChild in State.SingleChilds.OrderBy(obj => obj.GetDumpString()))
             {
                 // Rekursion
-                if (sinlgeChild.UniqueKey == 0)
+                if (singleChild.UniqueKey == 0)
                 {
                     return false;
                 }
 
-                if (!sinlgeChild.AreSubObjectsConsistent(checkedObjects))
+                if (!singleChild.AreSubObjectsConsistent(checkedObjects))
                 {
                     return false;
                 }
@@ -985,9 +985,9 @@ namespace Vector.Reusable.ModelFramework
         {
             StringBuilder sb = new StringBuilder();
 
-            foreach (ModelObject Obj in objectSet)
+            foreach (ModelObject modelObject in objectSet)
             {                
-                sb.Append(Obj.GetDumpString());                
+                sb.Append(modelObject.GetDumpString());                
             }           
 
             return sb.ToString();           

@@ -93,7 +93,7 @@ namespace Vector.Reusable.ModelFramework
 			var thisAsDictionary = this as ISetAsDictionary<T_Key, T_Value>;
 
 			// Keys are compared by value (Equals), so an equal but distinct key instance is found.
-			T_ModelObject modelObject = this.PrimaryObjectContainer.Find(modelObject2 => object.Equals(thisAsDictionary.GetKey(modelObject2), key));
+			T_ModelObject modelObject = this.PrimaryObjectContainer.Find(entry => object.Equals(thisAsDictionary.GetKey(entry), key));
 
 			// A missing entry is created; the value is stored in a new or an existing entry.
 			if (null == modelObject)
@@ -114,7 +114,7 @@ namespace Vector.Reusable.ModelFramework
 			valueOut = null;
 
 			// Matching is by key value, as in SetInDictionary.
-			T_ModelObject modelObject = this.PrimaryObjectContainer.Find(modelObject2 => object.Equals(thisAsDictionary.GetKey(modelObject2), key));
+			T_ModelObject modelObject = this.PrimaryObjectContainer.Find(entry => object.Equals(thisAsDictionary.GetKey(entry), key));
 
 			if (null != modelObject)
 			{

@@ -78,8 +78,7 @@ namespace Vector.Reusable.ModelFramework
                 RestoreModelRoot();
                 return;
             }
-            T_ModelRoot newRootObject = new T_ModelRoot();
-            mModelRoot = newRootObject;
+            mModelRoot = new T_ModelRoot();
             FieldInfo myFieldInfo = mModel.GetRootObjectField();
             myFieldInfo.SetValue(mModel, mModelRoot);
             ((IMasterObject)mModelRoot).SetMasterContainer(mModel);

@@ -24,9 +24,8 @@ namespace Vector.Reusable.ModelFramework
 
 		public void Discard()
 		{
-			var ownerModel = mModel;
 			// The manager is detached before discarding or committing in both paths.
-			ownerModel.ActionManager = null;
+			mModel.ActionManager = null;
 			mTransaction.Discard();
 		}
 
@@ -34,8 +33,7 @@ namespace Vector.Reusable.ModelFramework
 
 		public void Dispose()
 		{
-			var ownerModel = mModel;
-			ownerModel.ActionManager = null;
+			mModel.ActionManager = null;
 			// Dispose commits unconditionally, including after Discard has already run.
 			mTransaction.Commit();
 		}

@@ -538,10 +538,10 @@ namespace Vector.Reusable.ModelFramework
 		private void InitFromDeserializedModel(SerializableModel deSerializedModel)
 		{
 			// filter MasterModelContainers
-			Type baseType = this.GetType();
+			Type modelType = this.GetType();
 			// Only a field marked with ModelRootAttribute is moved; with zero or several such
 			// fields nothing is moved.
-			IList<MemberInfo> fields = baseType.FindMembers(MemberTypes.Field, BindingFlags.Instance| BindingFlags.NonPublic | BindingFlags.Public, (m,filterCriteria) => ((MemberInfo)m).GetCustomAttributes(false).OfType<ModelRootAttribute>().Any(), null);
+			IList<MemberInfo> fields = modelType.FindMembers(MemberTypes.Field, BindingFlags.Instance| BindingFlags.NonPublic | BindingFlags.Public, (m,filterCriteria) => m.GetCustomAttributes(false).OfType<ModelRootAttribute>().Any(), null);
 			if(fields.Count == 1)
 			{
 				FieldInfo field = fields[0] as FieldInfo;

@@ -23,11 +23,11 @@ namespace Vector.Reusable.ModelFramework
 
 		public T_ModelObject GetObjectByUniqueKey(int uniqueKey)
 		{
-			T_ModelObject modelo;
+			T_ModelObject modelObject;
 			// A missing key leaves the out value at default, so the lookup returns null rather
 			// than throwing.
-			mUniqueKeyIndex.TryGetValue(uniqueKey, out modelo);
-			return modelo;
+			mUniqueKeyIndex.TryGetValue(uniqueKey, out modelObject);
+			return modelObject;
 		}
 
 	}

@@ -57,8 +57,7 @@ namespace Vector.Reusable.UndoFramework.Core
 			}
 
 			mCurrentIndex++;
-			IVAction result = mActions[mCurrentIndex];
-			return result;
+			return mActions[mCurrentIndex];
 		}
 
 		internal bool HasNext
