@@ -165,24 +165,24 @@ namespace Vector.OBVETEC.WaveformEditor.Model
     {
       List<WaveformParameterData> result = new List<WaveformParameterData>();
 
-      foreach (IPartialWaveformEditorModel partialmodel in PartialWaveformEditorModels)
+      foreach (IPartialWaveformEditorModel partialModel in PartialWaveformEditorModels)
       {
         int duration = 0;
-        if (null != partialmodel.Segments)
+        if (null != partialModel.Segments)
         {
           // Segments without a duration add nothing; a waveform with no segment list reports a
           // duration of 0. Example: durations 10, null and 5 sum to 15. The sum is an int and is
           // checked in LINQ, so it throws on overflow.
-          duration = partialmodel.Segments.Where(segment => null != segment.Duration).Sum(segment => segment.Duration.IntegerValue);
+          duration = partialModel.Segments.Where(segment => null != segment.Duration).Sum(segment => segment.Duration.IntegerValue);
         }
 
         result.Add(new WaveformParameterData()
           {
-            Comment = partialmodel.CurveViewAspect.Comment,
-            Namespace = partialmodel.CurveViewAspect.Namespace,
-            WaveformName = partialmodel.CurveViewAspect.Name,
-            WaveformType = partialmodel.CurveViewAspect.Type,
-            Id = partialmodel.Id,
+            Comment = partialModel.CurveViewAspect.Comment,
+            Namespace = partialModel.CurveViewAspect.Namespace,
+            WaveformName = partialModel.CurveViewAspect.Name,
+            WaveformType = partialModel.CurveViewAspect.Type,
+            Id = partialModel.Id,
             Duration = duration
           });
       }

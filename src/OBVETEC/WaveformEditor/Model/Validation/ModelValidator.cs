@@ -397,16 +397,16 @@ namespace Vector.OBVETEC.WaveformEditor.Model.Validation
                 case EnumCurveType.DiscreteInteger:
                     // Casting to int drops the fraction, so a non-whole value leaves a difference
                     // greater than the tolerance, e.g. 2.5 vs 2.
-                    var intMin = (int)curveViewAspect.Minimum;
+                    var truncatedValue = (int)curveViewAspect.Minimum;
                     var intsOk = true;
-                    if (Math.Abs(intMin - curveViewAspect.Minimum) > 5e-15)
+                    if (Math.Abs(truncatedValue - curveViewAspect.Minimum) > 5e-15)
                     {
                         collector.AddError(1, false, string.Format(CultureInfo.CurrentCulture, ModelResources.ErrorInvalidValueInteger), curveViewAspect.FullyQualifiedName, EnumValidationErrorType.Minimum, curveViewAspect.Parent.Id);
                         intsOk = false;
                     }
 
-                    intMin = (int)curveViewAspect.Maximum;
-                    if (Math.Abs(intMin - curveViewAspect.Maximum) > 5e-15)
+                    truncatedValue = (int)curveViewAspect.Maximum;
+                    if (Math.Abs(truncatedValue - curveViewAspect.Maximum) > 5e-15)
                     {
                         collector.AddError(1, false, string.Format(CultureInfo.CurrentCulture, ModelResources.ErrorInvalidValueInteger), curveViewAspect.FullyQualifiedName, EnumValidationErrorType.Maximum, curveViewAspect.Parent.Id);
                         intsOk = false;
